@@ -65,6 +65,15 @@ namespace Tests
 
             Assert.Contains("Error(s) occured. Please try again.", output);
             Assert.Contains("Error(s) occured. Could not open updated application file.", output);
+
+            // The program already there is kept.
+            String folder = NewFolder();
+            String program = Path.Combine(folder, "VeldaVo Directory Lock.exe");
+            File.WriteAllText(program, "#!/bin/sh\n");
+            Process.Start("chmod", "+x '" + program + "'").WaitForExit();
+
+            Assert.Contains("Error(s) occured. Please try again.", RunUpdater(folder));
+            Assert.Equal("#!/bin/sh\n", File.ReadAllText(program));
         }
     }
 }

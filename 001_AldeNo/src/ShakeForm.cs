@@ -30,11 +30,11 @@ namespace AldeNo
 
         protected override void WndProc(ref Message m)
         {
-            // Follows the swapped-buttons setting, so the primary button starts a capture either
-            // way.
-            Int32 buttonMsg = SystemInformation.MouseButtonsSwapped ? WM_NCRBUTTONDOWN : WM_NCLBUTTONDOWN;
+            // The system already sends the left-button message for the primary button, so it starts
+            // a capture whether or not the buttons are swapped.
+            Int32 buttonMsg = WM_NCLBUTTONDOWN;
 
-            // start measuring when the right mouse button is clicked or the left mouse button is clicked, depending on systems config
+            // start measuring when the primary mouse button is clicked
             if (m.Msg == buttonMsg)
             {
                 // A press on the non-client area starts a capture. The first non-client mouse move
@@ -105,8 +105,8 @@ namespace AldeNo
 
                 // calculate the time difference between the mouse down and mouse up events for the form, this is the time spent shaking
                 TimeSpan span = captureEnd.Subtract(captureStart);
-                // Whole seconds plus milliseconds, so 1 s 250 ms gives 1250.
-                Int32 elapsed = (span.Seconds * 1000) + span.Milliseconds;
+                // All of the span in milliseconds, so 1 min 0 s 250 ms gives 60250.
+                Double elapsed = span.TotalMilliseconds;
 
                 // check we have not taken too long to shake the form, we must exceed the trigger movement and also make sure we havent travelled too far from from the points original location
                 return elapsed <= 600 && movements.Count >= 30 && Math.Abs(movePoint.X) <= 30 && Math.Abs(movePoint.Y) <= 30;

@@ -18,14 +18,14 @@ namespace BraleNia
             String UpdatefileLocation = DLlocation + "\\VeldaVo Directory Lockx.exe";
             String ApplicationfileLocation = DLlocation + "\\VeldaVo Directory Lock.exe";
 
-            // The old file is deleted first because File.Move throws when the destination already
-            // exists. If either step throws, the rest of the block is skipped.
+            // The update is copied over the old file, so the old file stays when the update is
+            // missing or can't be read. If either step throws, the rest of the block is skipped.
             try{
-                // Delete current file
-                File.Delete(ApplicationfileLocation);
+                // Copy updated file over current file
+                File.Copy(UpdatefileLocation, ApplicationfileLocation, true);
 
-                // Move updated file
-                File.Move(UpdatefileLocation, ApplicationfileLocation);
+                // Delete updated file
+                File.Delete(UpdatefileLocation);
             }
             catch {
                 Console.WriteLine("Error(s) occured. Please try again. Sorry for the inconvinience caused.");

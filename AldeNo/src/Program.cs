@@ -22,7 +22,7 @@ namespace AldeNo
 
             if (othersMinimized)
             {
-                WindowStateManager.MaximizeAll(form.Handle);
+                WindowStateManager.RestoreAll(form.Handle);
             }
             else
             {

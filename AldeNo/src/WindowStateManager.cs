@@ -82,7 +82,7 @@ namespace AldeNo
             }
         }
 
-        public static void MaximizeAll(IntPtr topWindow)
+        public static void RestoreAll(IntPtr topWindow)
         {
             // Null until MinimizeAll has run, in which case only topWindow is brought forward. The
             // lists are kept afterwards, so a second call restores the same windows again.

@@ -14,7 +14,7 @@ namespace AldeNo
         private enum MainWindowState
         {
             /// <summary>
-            /// These values match the showCmd values returned by GetWindowPlacement.
+            /// These values match the showCmd values returned by GetWindowPlacement and taken by ShowWindow.
             /// </summary>
             Normal = 1,
             Minimized = 2,
@@ -75,8 +75,7 @@ namespace AldeNo
                             MaximizedWindows.Add(proc.MainWindowHandle);
                         }
 
-                        // 2 is SW_SHOWMINIMIZED.
-                        ShowWindow(proc.MainWindowHandle, 2);
+                        ShowWindow(proc.MainWindowHandle, (Int32)MainWindowState.Minimized);
                     }
                 }
             }
@@ -90,8 +89,7 @@ namespace AldeNo
             {
                 foreach (IntPtr hWnd in MaximizedWindows)
                 {
-                    // 3 maximises; 1 below shows a window normally.
-                    ShowWindow(hWnd, 3);
+                    ShowWindow(hWnd, (Int32)MainWindowState.Maximized);
                 }
             }
 
@@ -99,7 +97,7 @@ namespace AldeNo
             {
                 foreach (IntPtr hWnd in NormalWindows)
                 {
-                    ShowWindow(hWnd, 1);
+                    ShowWindow(hWnd, (Int32)MainWindowState.Normal);
                 }
             }
 

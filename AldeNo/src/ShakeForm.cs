@@ -30,12 +30,9 @@ namespace AldeNo
 
         protected override void WndProc(ref Message m)
         {
-            // The system already sends the left-button message for the primary button, so it starts
-            // a capture whether or not the buttons are swapped.
-            Int32 buttonMsg = WM_NCLBUTTONDOWN;
-
-            // start measuring when the primary mouse button is clicked
-            if (m.Msg == buttonMsg)
+            // start measuring when the primary mouse button is clicked; the system already sends the
+            // left-button message for it, whether or not the buttons are swapped
+            if (m.Msg == WM_NCLBUTTONDOWN)
             {
                 // A press on the non-client area starts a capture. The first non-client mouse move
                 // while capturing ends it.
@@ -104,9 +101,8 @@ namespace AldeNo
                 };
 
                 // calculate the time difference between the mouse down and mouse up events for the form, this is the time spent shaking
-                TimeSpan span = captureEnd.Subtract(captureStart);
                 // All of the span in milliseconds, so 1 min 0 s 250 ms gives 60250.
-                Double elapsed = span.TotalMilliseconds;
+                Double elapsed = captureEnd.Subtract(captureStart).TotalMilliseconds;
 
                 // check we have not taken too long to shake the form, we must exceed the trigger movement and also make sure we havent travelled too far from from the points original location
                 return elapsed <= 600 && movements.Count >= 30 && Math.Abs(movePoint.X) <= 30 && Math.Abs(movePoint.Y) <= 30;
